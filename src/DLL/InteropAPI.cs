@@ -2,9 +2,7 @@ using System;
 using System.Text;
 using System.Runtime.InteropServices;
 using Calleno.MMICommon.NKVersionClass;
-using Calleno.MMICommon.Form;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.ServiceForC;
 
 namespace Calleno.MMICommon
 {

@@ -243,7 +243,7 @@ namespace Calleno.IPlugins
             {
                 //Conbine modifier key
                 if (bIsCtrlDown)
-                    szKeyCode += "CTRL+";
+                    szKeyCode += "CTR+";
 
                 if (bIsAltDown)
                     szKeyCode += "ALT+";

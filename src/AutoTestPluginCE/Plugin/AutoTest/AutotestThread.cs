@@ -1,6 +1,6 @@
 using Calleno.OpenCNC;
 using Calleno.MMICommon.Tools.DiskEnum;
-using Calleno.MMICommon.Tools.WinOS;
+using static Calleno.MMICommon.Tools.WinOS;
 using Calleno.OpenCNC.Threading;
 using System;
 using System.Linq;
@@ -1531,7 +1531,7 @@ namespace Calleno.IPlugins
         #region Init
         private void InitMachinePostion()
         {
-            int nAxis = 18;
+            int nAxis = Calleno.MMICommon.Machine.Axis.Num;
             for (int nAxisIndex = 0; nAxisIndex < nAxis; nAxisIndex++)
             {
                 Cnc.NcSetMachinePosition(nAxisIndex, 0L);
@@ -1578,7 +1578,7 @@ namespace Calleno.IPlugins
                     return;
                 }
 
-                int nAxis = 18;
+                int nAxis = Calleno.MMICommon.Machine.Axis.Num;
                 for (int nAxisIndex = 0; nAxisIndex < nAxis; nAxisIndex++)
                 {
                     tFrame.Origin[nAxisIndex] = 0;
