@@ -149,7 +149,10 @@ namespace Calleno.MMICommon
                 using (Stream stream = new MemoryStream(data))
                 {
                     Bitmap i_bmp = new Bitmap(stream);
-                    i_bmp.Save(szfileName, System.Drawing.Imaging.ImageFormat.Jpeg);
+                    using (FileStream fileStream = new FileStream(szfileName, FileMode.Create))
+                    {
+                        i_bmp.Save(fileStream, System.Drawing.Imaging.ImageFormat.Jpeg);
+                    }
                     i_bmp.Dispose();
                     stream.Close();
                 }

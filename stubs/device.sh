@@ -1,0 +1,21 @@
+#!/bin/bash
+# Stand-in for the controller that boots the MMI: its disks, its registry and its reboots.
+# The USB disk is /USBDisk/USBAutoTest, a file server's share \\srv\share the folder /srv/share.
+# The MMI is started again each time it ends with the reboot code (99); any other code ends this.
+HERE=$(cd "$(dirname "$0")" && pwd)
+export MONO_IOMAP=all
+export MONO_REGISTRY_PATH=${MONO_REGISTRY_PATH:-/var/lib/autotestce/registry}
+if [ ! -d "$MONO_REGISTRY_PATH" ]; then
+    mkdir -p "$MONO_REGISTRY_PATH"
+    cp -r "$HERE/device/registry/." "$MONO_REGISTRY_PATH"
+fi
+mkdir -p /DiskC /DiskA /DiskC/Res/Maker/Common
+export PATH="$HERE/device/bin:$PATH"
+while true; do
+    mono "$HERE/../bin/MMI.exe"
+    CODE=$?
+    if [ $CODE -ne 99 ]; then
+        exit $CODE
+    fi
+    echo "device: reboot" >&2
+done
