@@ -11,6 +11,8 @@ if [ ! -d "$MONO_REGISTRY_PATH" ]; then
 fi
 mkdir -p /DiskC /DiskA /DiskC/Res/Maker/Common
 export PATH="$HERE/device/bin:$PATH"
+# the controller's window system, which gives the MMI back its keys when a message box closes
+matchbox-window-manager -use_titlebar no > /dev/null 2>&1 &
 while true; do
     mono "$HERE/../bin/MMI.exe"
     CODE=$?

@@ -18,7 +18,7 @@ namespace Tests
         readonly StringBuilder m_Err = new StringBuilder();
         internal readonly string Registry = Path.Combine(Path.GetTempPath(), "registry" + Guid.NewGuid().ToString("N"));
 
-        /// <summary> clears the test folders, and makes a case folder with its Install and Script folders </summary>
+        /// <summary> makes a case folder with its Install and Script folders </summary>
         internal static string Case(string szDestDir, string szName)
         {
             string szCase = Path.Combine(szDestDir, szName);
@@ -27,16 +27,17 @@ namespace Tests
             return szCase;
         }
 
-        internal static void Clean(params string[] szDirs)
+        /// <summary> removes the folders and files that a test made </summary>
+        internal static void Clean(params string[] szPaths)
         {
-            foreach (string szDir in szDirs)
+            foreach (string szPath in szPaths)
             {
-                if (Directory.Exists(szDir))
+                if (Directory.Exists(szPath))
                 {
-                    Directory.Delete(szDir, true);
+                    Directory.Delete(szPath, true);
                 }
+                File.Delete(szPath);
             }
-            Directory.CreateDirectory(USB_DIR);
             Directory.CreateDirectory(DISK_C_DIR);
         }
 
@@ -72,7 +73,17 @@ namespace Tests
 
         internal void WaitFor(string szFile)
         {
-            for (int i = 0; i < 600 && !File.Exists(szFile); i++)
+            WaitUntil(() => File.Exists(szFile), szFile);
+        }
+
+        internal void WaitFor(string szFile, string szText)
+        {
+            WaitUntil(() => File.Exists(szFile) && File.ReadAllText(szFile).Contains(szText), szText + " in " + szFile);
+        }
+
+        internal void WaitUntil(Func<bool> done, string szWhat)
+        {
+            for (int i = 0; i < 600 && !done(); i++)
             {
                 if (m_Process.HasExited)
                 {
@@ -80,9 +91,9 @@ namespace Tests
                 }
                 Thread.Sleep(500);
             }
-            if (!File.Exists(szFile))
+            if (!done())
             {
-                throw new TimeoutException(szFile + " did not come: " + Err);
+                throw new TimeoutException(szWhat + " did not come: " + Err);
             }
             Thread.Sleep(500);
         }
@@ -92,6 +103,39 @@ namespace Tests
             get
             {
                 return Err.Split(new[] { "device: reboot" }, StringSplitOptions.None).Length - 1;
+            }
+        }
+
+        /// <summary> waits until the file holds the text </summary>
+        /// <summary> types keys (xdotool's names) into the MMI window </summary>
+        internal void Type(string szKeys)
+        {
+            Xdotool("search --sync --onlyvisible --name ^MMI$ windowfocus --sync key --delay 200 " + szKeys);
+        }
+
+        /// <summary> clicks an item of the MMI's menu: 0 Pause/Resume, 1 Split Script, 2 Exit Record Mode, 3 Skip Record Mode </summary>
+        internal void Menu(int nItem)
+        {
+            Xdotool("search --sync --onlyvisible --name ^MMI$ mousemove --window %1 20 10 click 1");
+            Thread.Sleep(1000);
+            Xdotool("search --sync --onlyvisible --name ^MMI$ mousemove --window %1 30 " + (31 + 20 * nItem) + " click 1");
+            Thread.Sleep(1000);
+        }
+
+        /// <summary> closes a message box with its OK button </summary>
+        internal void CloseBox()
+        {
+            Xdotool("search --sync --onlyvisible --name ^OK$ mousemove --window %1 5 5 click 1");
+            Thread.Sleep(1000);
+        }
+
+        static void Xdotool(string szArgs)
+        {
+            Process process = Process.Start("xdotool", szArgs);
+            if (!process.WaitForExit(120000))
+            {
+                process.Kill();
+                throw new TimeoutException("xdotool " + szArgs);
             }
         }
 

@@ -101,6 +101,7 @@ namespace Tests
         public void DestinationWithoutCaseFolder_Gives102()
         {
             Device.Clean(Device.USB_DIR);
+            Directory.CreateDirectory(Device.USB_DIR);
 
             using (Device device = new Device())
             {

@@ -143,7 +143,7 @@ namespace Calleno.IPlugins
             bool bResult = _SharedFolder.Init();
             if (bResult)
             {
-                return MMIConfig.ConfigInfo.GetNetWorkPlace(0).szRemoteName;
+                return Path.GetFullPath(MMIConfig.ConfigInfo.GetNetWorkPlace(0).szRemoteName);
             }
             else
             {

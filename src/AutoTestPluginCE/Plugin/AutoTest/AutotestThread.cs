@@ -1307,7 +1307,7 @@ namespace Calleno.IPlugins
                     }
                     else
                     {
-                        string[] szTemp = szOutputDir.Split(new char[] { '\\' });
+                        string[] szTemp = szOutputDir.Split(new char[] { '\\', '/' });
                         string szScriptName = szTemp[szTemp.Length - 3];
                         string szPhase = szTemp[szTemp.Length - 1];
                         WriteCNCLog(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + '\t' + "Pause At " + szScriptName + '\t' + szPhase + '\t' + "Ln" + nLineNo);
