@@ -106,7 +106,6 @@ namespace Tests
             }
         }
 
-        /// <summary> waits until the file holds the text </summary>
         /// <summary> types keys (xdotool's names) into the MMI window </summary>
         internal void Type(string szKeys)
         {

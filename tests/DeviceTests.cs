@@ -76,25 +76,31 @@ namespace Tests
         }
 
         [Fact]
-        public void Install_OnePackageIsSetForTheNextBoot_TwoAreRefused()
+        public void Install_OnePackageIsInstalledAtTheNextBootOfEachPass_TwoAreRefused()
         {
             Device.Clean(Device.USB_DIR, Device.DISK_C_DIR, "/DiskC/package1.zip");
             string szOne = Device.Case(Device.USB_DIR, "case1");
             string szTwo = Device.Case(Device.USB_DIR, "case2");
             File.WriteAllText(Path.Combine(szOne, "Install/package1.zip"), "zip");
+            File.WriteAllText(Path.Combine(szOne, "Script/1.in"), "0_PRINT R1\n");
             File.WriteAllText(Path.Combine(szTwo, "Install/package1.zip"), "zip");
             File.WriteAllText(Path.Combine(szTwo, "Install/package2.zip"), "zip");
+            File.WriteAllText(Path.Combine(Device.USB_DIR, "REPEAT"), "");
 
             using (Device device = new Device())
             {
+                device.WaitFor(Path.Combine(Device.USB_DIR, "REPEAT.out"));
+                File.Delete(Path.Combine(Device.USB_DIR, "REPEAT"));
                 device.WaitFor(Result);
 
-                Assert.Contains("InstallPackage", File.ReadAllText(Path.Combine(device.Registry, "LocalMachine/init/values.xml")));
+                Assert.Equal(3, device.Err.Split(new[] { "device: install \\DiskC\\package1.zip\n" }, System.StringSplitOptions.None).Length);
             }
 
-            Assert.Equal("zip", File.ReadAllText("/DiskC/package1.zip"));
+            Assert.False(File.Exists("/DiskC/package1.zip"));
             Assert.StartsWith("installed: ", File.ReadAllText(Path.Combine(szOne, "PackageInstalled")));
+            Assert.Equal(new[] { "R1 = 0", "R1 = 0" }, File.ReadAllLines(Path.Combine(szOne, "Output/1/CncLog.out")));
             Assert.Equal("more than 1 package", File.ReadAllText(Path.Combine(szTwo, "PackageInstalled")).Trim());
+            Assert.Contains("<ErrorCode> 0 </ErrorCode>", File.ReadAllText(Result));
         }
 
         [Fact]
