@@ -102,8 +102,14 @@ namespace Tests
         {
             get
             {
-                return Err.Split(new[] { "device: reboot" }, StringSplitOptions.None).Length - 1;
+                return Count("device: reboot");
             }
+        }
+
+        /// <summary> how many times the launcher and the MMI wrote the text to standard error </summary>
+        internal int Count(string szText)
+        {
+            return Err.Split(new[] { szText }, StringSplitOptions.None).Length - 1;
         }
 
         /// <summary> types keys (xdotool's names) into the MMI window </summary>

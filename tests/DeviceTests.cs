@@ -93,7 +93,7 @@ namespace Tests
                 File.Delete(Path.Combine(Device.USB_DIR, "REPEAT"));
                 device.WaitFor(Result);
 
-                Assert.Equal(3, device.Err.Split(new[] { "device: install \\DiskC\\package1.zip\n" }, System.StringSplitOptions.None).Length);
+                Assert.Equal(2, device.Count("device: install \\DiskC\\package1.zip\n"));
             }
 
             Assert.False(File.Exists("/DiskC/package1.zip"));
