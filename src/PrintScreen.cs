@@ -41,7 +41,7 @@ namespace Calleno.MMICommon
         static extern void DeleteObject(IntPtr hObj);
 
         [DllImport("coredll.dll")]
-        static extern void ReleaseDC(IntPtr hDC);
+        static extern void ReleaseDC(IntPtr hWnd, IntPtr hDC);
 
         [DllImport("coredll.dll")]
         static extern void DeleteDC(IntPtr hDC);
@@ -148,12 +148,11 @@ namespace Calleno.MMICommon
 
                 using (Stream stream = new MemoryStream(data))
                 {
-                    Bitmap i_bmp = new Bitmap(stream);
+                    using (Bitmap i_bmp = new Bitmap(stream))
                     using (FileStream fileStream = new FileStream(szfileName, FileMode.Create))
                     {
                         i_bmp.Save(fileStream, System.Drawing.Imaging.ImageFormat.Jpeg);
                     }
-                    i_bmp.Dispose();
                     stream.Close();
                 }
             }
@@ -247,7 +246,8 @@ namespace Calleno.MMICommon
             // Cleanup everything
             DeleteObject(SelectObject(iMemDC, iOldBitmap));
             DeleteDC(iMemDC);
-            ReleaseDC(iDC);
+            LocalFree(iGMem);
+            ReleaseDC(IntPtr.Zero, iDC);
             return Data;
 
         }

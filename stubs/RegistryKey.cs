@@ -67,6 +67,11 @@ namespace OpenNETCF.Win32
             m_Key.Flush();
         }
 
+        public void Close()
+        {
+            m_Key.Close();
+        }
+
         public string[] GetValueNames()
         {
             return m_Key.GetValueNames();

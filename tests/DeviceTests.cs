@@ -76,7 +76,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Install_OnePackageIsInstalledAtTheNextBootOfEachPass_TwoAreRefused()
+        public void Install_OnePackageIsInstalledAtTheNextBootOfEachPass_TwoAreRefused_NoneWithoutAnInstallFolder()
         {
             Device.Clean(Device.USB_DIR, Device.DISK_C_DIR, "/DiskC/package1.zip");
             string szOne = Device.Case(Device.USB_DIR, "case1");
@@ -85,6 +85,7 @@ namespace Tests
             File.WriteAllText(Path.Combine(szOne, "Script/1.in"), "0_PRINT R1\n");
             File.WriteAllText(Path.Combine(szTwo, "Install/package1.zip"), "zip");
             File.WriteAllText(Path.Combine(szTwo, "Install/package2.zip"), "zip");
+            string szNone = Directory.CreateDirectory(Path.Combine(Device.USB_DIR, "case3")).FullName;
             File.WriteAllText(Path.Combine(Device.USB_DIR, "REPEAT"), "");
 
             using (Device device = new Device())
@@ -100,6 +101,8 @@ namespace Tests
             Assert.StartsWith("installed: ", File.ReadAllText(Path.Combine(szOne, "PackageInstalled")));
             Assert.Equal(new[] { "R1 = 0", "R1 = 0" }, File.ReadAllLines(Path.Combine(szOne, "Output/1/CncLog.out")));
             Assert.Equal("more than 1 package", File.ReadAllText(Path.Combine(szTwo, "PackageInstalled")).Trim());
+            Assert.Equal("", File.ReadAllText(Path.Combine(szNone, "PackageInstalled")));
+            Assert.True(File.Exists(Path.Combine(szNone, "FileRestored")));
             Assert.Contains("<ErrorCode> 0 </ErrorCode>", File.ReadAllText(Result));
         }
 

@@ -108,7 +108,7 @@ namespace Tests
             using (Device device = new Device())
             {
                 device.CloseBox();
-                device.Type("Escape F2 ctrl+s");
+                device.Type("Escape F2 ctrl+s semicolon equal");
                 device.Menu(1);
                 device.CloseBox();
                 device.Type("F3");
@@ -118,8 +118,8 @@ namespace Tests
             }
 
             string[] szKeys = Keys(Path.Combine(Device.USB_DIR, "ScriptRecord.in"));
-            Assert.Equal(new[] { "ESC", "PRINT R1", "PRINT R2", "CTR+S" }, szKeys);
-            Assert.True(OPLogKeysConverter.ScriptToSendVKCode(szKeys[3]));
+            Assert.Equal(new[] { "ESC", "PRINT R1", "PRINT R2", "CTR+S", ";", "=" }, szKeys);
+            Assert.True(szKeys.Skip(3).All(OPLogKeysConverter.ScriptToSendVKCode));
             Assert.Equal(new[] { "F3" }, Keys(Path.Combine(Device.USB_DIR, "ScriptRecord_01.in")));
             Assert.False(File.Exists(Path.Combine(Device.USB_DIR, "Record.info")));
             Assert.EndsWith("ScriptRecord_01.in", File.ReadAllText(Path.Combine(Device.USB_DIR, "Record.bak")).Trim());

@@ -133,10 +133,12 @@ namespace Tests
             Cnc.ToolTable.Lathe[1].RadiusWear = 4;
             Cnc.ToolTable.Lathe[Cnc.ToolTable.Lathe.Length].LengthWear[11] = 5;
             Cnc.ToolTable.Mill[Cnc.ToolTable.Mill.Length].LengthGeometry = 6;
+            Cnc.SystemVar[1, 1881] = 7;
 
             Line("0_CLEAR WORKPIECE");
             Assert.Equal(0, Cnc.WorkpieceFrame[0].Origin[0]);
             Assert.Equal(0, Cnc.WorkpieceFrame[6].Origin[17]);
+            Assert.Equal(0, Cnc.SystemVar[1, 1881]);
             Assert.Equal(4, Cnc.ToolTable.Lathe[1].RadiusWear);
 
             Line("0_CLEAR TOOLTABLE");

@@ -465,7 +465,7 @@ namespace Calleno.MMICommon
         internal static void UartWriteLine(String strFormat, params object[] objs)
         {
             String str = String.Format(strFormat + "\r\n", objs);
-            WinApi.NKDbgPrintfW(str);
+            WinApi.NKDbgPrintfW(str.Replace("%", "%%"));
         }
         #endregion
     }

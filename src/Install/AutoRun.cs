@@ -46,7 +46,7 @@ namespace Calleno.MMICommon.Install_Backup
 					AutoRunSetting setting = new AutoRunSetting();
 					int Index = setting.Count;
 					RunSetting run = setting.Get(Index - 1);
-					string NextRun = run.FileName;
+					string NextRun = (run.FileName + " " + run.CommandLine).Trim();
 					setting.Delete(Index - 1);
 					run = new RunSetting();
 					run.FileName = @"\DiskC\Shared\dotnet\OpenInstaller.exe";
@@ -91,7 +91,7 @@ namespace Calleno.MMICommon.Install_Backup
 					AutoRunSetting setting = new AutoRunSetting();
 					int Index = setting.Count;
 					RunSetting run = setting.Get(Index - 1);
-					string NextRun = run.FileName;
+					string NextRun = (run.FileName + " " + run.CommandLine).Trim();
 					setting.Delete(Index - 1);
 					run = new RunSetting();
 					run.FileName = @"\DiskC\Shared\dotnet\OpenInstaller.exe";

@@ -14,6 +14,7 @@ namespace Calleno.MMICommon.Tools
             {
                 OpenNETCF.Win32.RegistryKey rk = OpenNETCF.Win32.Registry.LocalMachine.CreateSubKey("Init");
                 rk.SetValue("InstallPackage", szInstallFileName);
+                rk.Close();
                 return true;
             }
             catch

@@ -95,7 +95,7 @@ namespace Calleno.MMICommon
                 case OPLogKeys.RMENU:
                     szScript += "RAlt"; break;
                 case OPLogKeys.OEM_PLUS:
-                    szScript += "+"; break;
+                    szScript += "="; break;
                 //根据T+M转化而来
                 case OPLogKeys.LSHIFT:
                     szScript += "LShift"; break;
@@ -228,6 +228,7 @@ namespace Calleno.MMICommon
                     break;
                 case "N.": osKeys = OPLogKeys.DECIMAL; break;
 
+                case ";":
                 case "SEMICOLON": osKeys = OPLogKeys.OEM_1; break;
                 case "=":
                     osKeys = OPLogKeys.OEM_PLUS;

@@ -188,7 +188,7 @@ void DeleteDC(void *hdc)
 	free(hdc);
 }
 
-void ReleaseDC(void *hdc)
+void ReleaseDC(void *hwnd, void *hdc)
 {
 	free(hdc);
 }

@@ -217,7 +217,7 @@ namespace Calleno.IPlugins
             }
 
             string szInstallDir = Path.Combine(szDirectory, INSTALL_DIR);
-            string[] szPackageFiles = Directory.GetFiles(szInstallDir, PACKAGE_WILDCARD);
+            string[] szPackageFiles = Directory.Exists(szInstallDir) ? Directory.GetFiles(szInstallDir, PACKAGE_WILDCARD) : new string[0];
 
             if (szPackageFiles.Length == 1)
             {
@@ -444,7 +444,7 @@ namespace Calleno.IPlugins
             }
             string szOutputDirs = Path.Combine(szDirectory, OUTPUT_DIR);
             string szScriptDirs = Path.Combine(szDirectory, SCRIPT_DIR);
-            string[] szScriptFiles = Directory.GetFiles(szScriptDirs, "*" + SCRIPT_SUFFIX);
+            string[] szScriptFiles = Directory.Exists(szScriptDirs) ? Directory.GetFiles(szScriptDirs, "*" + SCRIPT_SUFFIX) : new string[0];
             string szResumeLastScript = Path.Combine(szDirectory, Phase.ResumeLastScript.ToString());
             string szLastScriptName = "";
             int nLastLineNo = 0;
@@ -536,9 +536,9 @@ namespace Calleno.IPlugins
             using (StreamReader sr = new StreamReader(szDeleteFile))
             {
                 string szLine = string.Empty;
-                try
+                while (!sr.EndOfStream)
                 {
-                    while (!sr.EndOfStream)
+                    try
                     {
                         szLine = sr.ReadLine();
                         int nCommentIndex = szLine.IndexOf(COMMENT_FOMATER);
@@ -578,13 +578,13 @@ namespace Calleno.IPlugins
 
                         
                     }
-                }
-                catch (Exception exc)
-                {
-                    using (StreamWriter swLog = new StreamWriter(szPhaseFileName, true))
+                    catch (Exception exc)
                     {
-                        swLog.WriteLine("delete failure: " + szLine);
-                        swLog.WriteLine(exc.Message);
+                        using (StreamWriter swLog = new StreamWriter(szPhaseFileName, true))
+                        {
+                            swLog.WriteLine("delete failure: " + szLine);
+                            swLog.WriteLine(exc.Message);
+                        }
                     }
                 }
             }
@@ -1220,15 +1220,15 @@ namespace Calleno.IPlugins
                     {
                         if (!Calleno.MMICommon.OPLogKeysConverter.ScriptToSendVKCode(szKey))
                         {
-                            return KeyErrorCode.ERROR_NoError;
+                            return KeyErrorCode.ERROR_InvalidKey;
                         }
                     }
                     
-                    return KeyErrorCode.ERROR_InvalidKey;
+                    return KeyErrorCode.ERROR_NoError;
                     #endregion
             }
 #endregion
-            return KeyErrorCode.ERROR_InvalidKey;
+            return KeyErrorCode.ERROR_NoError;
         }
         #endregion
 
@@ -1249,7 +1249,7 @@ namespace Calleno.IPlugins
                         sw.WriteLine("\t<EndTime> " + EndTime.ToString("yyyy-MM-dd HH:mm:ss") + " </EndTime>");
                         sw.WriteLine(
                             "\t<CycleTime> " +
-                            tsTime.Hours.ToString() + " H " +
+                            ((int)tsTime.TotalHours).ToString() + " H " +
                             tsTime.Minutes.ToString() + " M " +
                             tsTime.Seconds.ToString() + " S " + " </CycleTime>");
                         sw.WriteLine("\t<ErrorCode> " + nErr + " </ErrorCode>");
@@ -1575,7 +1575,7 @@ namespace Calleno.IPlugins
                 TWorkpieceFrame tFrame = Cnc.WorkpieceFrame[nCoordIndex];
                 if (tFrame == null)
                 {
-                    return;
+                    break;
                 }
 
                 int nAxis = Calleno.MMICommon.Machine.Axis.Num;
