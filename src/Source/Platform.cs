@@ -261,6 +261,7 @@ namespace Calleno.MMICommon
             OpenNETCF.Win32.RegistryKey HardwareKey = OpenNETCF.Win32.Registry.LocalMachine.OpenSubKey("Hardware", true);
             object osPlatform = HardwareKey.GetValue("Platform");
             if (osPlatform != null) platform = osPlatform.ToString();
+            HardwareKey.Close();
 
             switch (platform)
             {
@@ -291,6 +292,7 @@ namespace Calleno.MMICommon
             if (NKRelVer != null) nRelVer = Convert.ToInt32(NKRelVer.ToString());
             object NKTestVer = IdentKey.GetValue("NKTestVer");
             if (NKTestVer != null) nTestVer = Convert.ToInt32(NKTestVer.ToString());
+            IdentKey.Close();
             m_NKVer = new NKVersionClass.NKVersion(nNKVer / 100, nNKVer % 100, nRelVer, nTestVer);
         }
 

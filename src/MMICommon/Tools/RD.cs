@@ -42,6 +42,7 @@ namespace Calleno.MMICommon.Tools
                 rk = OpenNETCF.Win32.Registry.LocalMachine.CreateSubKey(@"Comm\FTPD");
             }
             object r = rk.GetValue("RDMode");
+            rk.Close();
             if ((r != null) && (Convert.ToInt32(r) == 1))
             {
                 m_isRdMode = true;

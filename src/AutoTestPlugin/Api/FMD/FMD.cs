@@ -47,6 +47,7 @@ namespace Calleno.MMICommon.Api.FMD
             Int32 nLock = Interlocked.Increment(ref m_bDllLock);
             if (nLock != 1)
             {
+                Interlocked.Decrement(ref m_bDllLock);
                 return this.m_bFmdReady;
             }
 

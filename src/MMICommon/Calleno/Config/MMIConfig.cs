@@ -30,6 +30,7 @@ namespace Calleno.MMICommon
                 }
                 catch
                 {
+                    if (System.IO.File.Exists(m_szFilePath)) return;
                 }
                 try
                 {
@@ -185,6 +186,7 @@ namespace Calleno.MMICommon
                     if (reader != null)
                         reader.Close();
                 }
+                reader.Close();
             }
             internal class NetPlace
             {

@@ -601,15 +601,17 @@ namespace Calleno.MMICommon
             Params.nAddr = (uint)nAddr;
             Params.nSize = (uint)nSize;
             fixed (byte* pBuffer = &Buffer[0])
+            {
                 Params.lpBuffer = pBuffer;
 
 
-            bool bRes = PAP_IOCTL(PAP_CODE.FramReadByteArray, (int*)&Params, Marshal.SizeOf(Params));
-            if (false == bRes)
-            {
-                return PlatformApiEnum.PAPI_STATUS.ERROR;
+                bool bRes = PAP_IOCTL(PAP_CODE.FramReadByteArray, (int*)&Params, Marshal.SizeOf(Params));
+                if (false == bRes)
+                {
+                    return PlatformApiEnum.PAPI_STATUS.ERROR;
+                }
+                return Params.hr;
             }
-            return Params.hr;
         }
 
         unsafe public static PlatformApiEnum.PAPI_STATUS FramWriteByteArray(Int32 nAddr, Int32 nSize, ref byte[] Buffer)
@@ -624,15 +626,17 @@ namespace Calleno.MMICommon
             Params.nAddr = (uint)nAddr;
             Params.nSize = (uint)nSize;
             fixed (byte* pBuffer = &Buffer[0])
+            {
                 Params.lpBuffer = pBuffer;
 
 
-            bool bRes = PAP_IOCTL(PAP_CODE.FramWriteByteArray, (int*)&Params, Marshal.SizeOf(Params));
-            if (false == bRes)
-            {
-                return PlatformApiEnum.PAPI_STATUS.ERROR;
+                bool bRes = PAP_IOCTL(PAP_CODE.FramWriteByteArray, (int*)&Params, Marshal.SizeOf(Params));
+                if (false == bRes)
+                {
+                    return PlatformApiEnum.PAPI_STATUS.ERROR;
+                }
+                return Params.hr;
             }
-            return Params.hr;
         }
 
 
@@ -691,15 +695,17 @@ namespace Calleno.MMICommon
             Params.nAddr = (uint)nAddr;
             Params.nSize = (uint)nSize;
             fixed (Int32* pBuffer = &Buffer[0])
+            {
                 Params.lpBuffer = (uint*)pBuffer;
 
 
-            bool bRes = PAP_IOCTL(PAP_CODE.FramReadLongArray, (int*)&Params, Marshal.SizeOf(Params));
-            if (false == bRes)
-            {
-                return PlatformApiEnum.PAPI_STATUS.ERROR;
+                bool bRes = PAP_IOCTL(PAP_CODE.FramReadLongArray, (int*)&Params, Marshal.SizeOf(Params));
+                if (false == bRes)
+                {
+                    return PlatformApiEnum.PAPI_STATUS.ERROR;
+                }
+                return Params.hr;
             }
-            return Params.hr;
         }
 
         unsafe public static PlatformApiEnum.PAPI_STATUS FramWriteLongArray(Int32 nAddr, int nSize, ref Int32[] Buffer)
@@ -714,15 +720,17 @@ namespace Calleno.MMICommon
             Params.nAddr = (uint)nAddr;
             Params.nSize = (uint)nSize;
             fixed (Int32* pBuffer = &Buffer[0])
+            {
                 Params.lpBuffer = (uint*)pBuffer;
 
 
-            bool bRes = PAP_IOCTL(PAP_CODE.FramWriteLongArray, (int*)&Params, Marshal.SizeOf(Params));
-            if (false == bRes)
-            {
-                return PlatformApiEnum.PAPI_STATUS.ERROR;
+                bool bRes = PAP_IOCTL(PAP_CODE.FramWriteLongArray, (int*)&Params, Marshal.SizeOf(Params));
+                if (false == bRes)
+                {
+                    return PlatformApiEnum.PAPI_STATUS.ERROR;
+                }
+                return Params.hr;
             }
-            return Params.hr;
         }
 
         unsafe public static PlatformApiEnum.PAPI_STATUS FramLock()
@@ -1028,8 +1036,12 @@ namespace Calleno.MMICommon
             }
             Params_In.nObitArray2 = ulObitArray;
 
-            PAP_IOCTL(PAP_CODE.IOBitArray, (int*)&Params_In, Marshal.SizeOf(Params_In)
+            bool bRes = PAP_IOCTL(PAP_CODE.IOBitArray, (int*)&Params_In, Marshal.SizeOf(Params_In)
                                                                 , (int*)&Params_Out, Marshal.SizeOf(Params_Out));
+            if (false == bRes)
+            {
+                return PlatformApiEnum.PAPI_STATUS.ERROR;
+            }
 
             for (int i = 0; i < (ARRAY_SIZE); i++)
             {

@@ -99,7 +99,7 @@ namespace OpenNETCF.Win32
                 RegValue_Node.SetAttribute("key", "HKEY_LOCAL_MACHINE");
                 RegValue_Node.SetAttribute("subkey", SubKeyName);
                 RegValue_Node.SetAttribute("type", type);
-                RegValue_Node.SetAttribute("value", value.ToString());
+                RegValue_Node.SetAttribute("value", value is byte[] ? BitConverter.ToString((byte[])value) : value is string[] ? String.Join("\n", (string[])value) : value.ToString());
                 RegValue_Node.SetAttribute("action", "SetValue");
 
                 WindowsRegistry_Node.AppendChild(RegValue_Node);
@@ -112,6 +112,7 @@ namespace OpenNETCF.Win32
 
                 DumpKey(CurrentKey, TargetXML, WindowsRegistry_Node);
             }
+            Key.Close();
         }
         private static void DumpClassesRootKey(RegistryKey Key, XmlDocument TargetXML, XmlElement WindowsRegistry_Node)
         {
@@ -133,7 +134,7 @@ namespace OpenNETCF.Win32
                 RegValue_Node.SetAttribute("key", "HKEY_CLASSES_ROOT");
                 RegValue_Node.SetAttribute("subkey", SubKeyName);
                 RegValue_Node.SetAttribute("type", type);
-                RegValue_Node.SetAttribute("value", value.ToString());
+                RegValue_Node.SetAttribute("value", value is byte[] ? BitConverter.ToString((byte[])value) : value is string[] ? String.Join("\n", (string[])value) : value.ToString());
                 RegValue_Node.SetAttribute("action", "SetValue");
 
                 WindowsRegistry_Node.AppendChild(RegValue_Node);
@@ -146,6 +147,7 @@ namespace OpenNETCF.Win32
 
                 DumpClassesRootKey(CurrentKey, TargetXML, WindowsRegistry_Node);
             }
+            Key.Close();
         }
         private static void DumpCurrentUserKey(RegistryKey Key, XmlDocument TargetXML, XmlElement WindowsRegistry_Node)
         {
@@ -167,7 +169,7 @@ namespace OpenNETCF.Win32
                 RegValue_Node.SetAttribute("key", "HKEY_CURRENT_USER");
                 RegValue_Node.SetAttribute("subkey", SubKeyName);
                 RegValue_Node.SetAttribute("type", type);
-                RegValue_Node.SetAttribute("value", value.ToString());
+                RegValue_Node.SetAttribute("value", value is byte[] ? BitConverter.ToString((byte[])value) : value is string[] ? String.Join("\n", (string[])value) : value.ToString());
                 RegValue_Node.SetAttribute("action", "SetValue");
 
                 WindowsRegistry_Node.AppendChild(RegValue_Node);
@@ -180,6 +182,7 @@ namespace OpenNETCF.Win32
 
                 DumpCurrentUserKey(CurrentKey, TargetXML, WindowsRegistry_Node);
             }
+            Key.Close();
         }
 
         // add in root keys
