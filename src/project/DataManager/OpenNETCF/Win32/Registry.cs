@@ -99,7 +99,7 @@ namespace OpenNETCF.Win32
                 RegValue_Node.SetAttribute("key", "HKEY_LOCAL_MACHINE");
                 RegValue_Node.SetAttribute("subkey", SubKeyName);
                 RegValue_Node.SetAttribute("type", type);
-                RegValue_Node.SetAttribute("value", value is byte[] ? BitConverter.ToString((byte[])value) : value is string[] ? String.Join("\n", (string[])value) : value.ToString());
+                RegValue_Node.SetAttribute("value", ValueText(value));
                 RegValue_Node.SetAttribute("action", "SetValue");
 
                 WindowsRegistry_Node.AppendChild(RegValue_Node);
@@ -134,7 +134,7 @@ namespace OpenNETCF.Win32
                 RegValue_Node.SetAttribute("key", "HKEY_CLASSES_ROOT");
                 RegValue_Node.SetAttribute("subkey", SubKeyName);
                 RegValue_Node.SetAttribute("type", type);
-                RegValue_Node.SetAttribute("value", value is byte[] ? BitConverter.ToString((byte[])value) : value is string[] ? String.Join("\n", (string[])value) : value.ToString());
+                RegValue_Node.SetAttribute("value", ValueText(value));
                 RegValue_Node.SetAttribute("action", "SetValue");
 
                 WindowsRegistry_Node.AppendChild(RegValue_Node);
@@ -169,7 +169,7 @@ namespace OpenNETCF.Win32
                 RegValue_Node.SetAttribute("key", "HKEY_CURRENT_USER");
                 RegValue_Node.SetAttribute("subkey", SubKeyName);
                 RegValue_Node.SetAttribute("type", type);
-                RegValue_Node.SetAttribute("value", value is byte[] ? BitConverter.ToString((byte[])value) : value is string[] ? String.Join("\n", (string[])value) : value.ToString());
+                RegValue_Node.SetAttribute("value", ValueText(value));
                 RegValue_Node.SetAttribute("action", "SetValue");
 
                 WindowsRegistry_Node.AppendChild(RegValue_Node);
@@ -183,6 +183,19 @@ namespace OpenNETCF.Win32
                 DumpCurrentUserKey(CurrentKey, TargetXML, WindowsRegistry_Node);
             }
             Key.Close();
+        }
+        // the value as text: binary values as hex bytes, multi-strings one a line
+        private static string ValueText(object value)
+        {
+            if (value is byte[])
+            {
+                return BitConverter.ToString((byte[])value);
+            }
+            if (value is string[])
+            {
+                return String.Join("\n", (string[])value);
+            }
+            return value.ToString();
         }
 
         // add in root keys
