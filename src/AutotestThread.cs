@@ -221,9 +221,9 @@ namespace Calleno.IPlugins
 
             if (szPackageFiles.Length == 1)
             {
-                Calleno.MMICommon.Install_Backup.AutoRun aRun = new Calleno.MMICommon.Install_Backup.AutoRun();
+                Calleno.MMICommon.Install_Backup.AutoRun autoRun = new Calleno.MMICommon.Install_Backup.AutoRun();
                 File.Copy(szPackageFiles[0], Path.Combine(DISK_C, Path.GetFileName(szPackageFiles[0])));
-                aRun.ModifySoftware(Path.Combine(DISK_C, Path.GetFileName(szPackageFiles[0])));
+                autoRun.ModifySoftware(Path.Combine(DISK_C, Path.GetFileName(szPackageFiles[0])));
                 using (StreamWriter sw = new StreamWriter(szPhaseFileName, false))
                 {
                     sw.WriteLine("installed: " + szPackageFiles[0]);
@@ -442,14 +442,14 @@ namespace Calleno.IPlugins
             {
                 return;
             }
-            string szOutputDirs = Path.Combine(szDirectory, OUTPUT_DIR);
-            string szScriptDirs = Path.Combine(szDirectory, SCRIPT_DIR);
-            string[] szScriptFiles = Directory.Exists(szScriptDirs) ? Directory.GetFiles(szScriptDirs, "*" + SCRIPT_SUFFIX) : new string[0];
+            string szOutputDir = Path.Combine(szDirectory, OUTPUT_DIR);
+            string szScriptDir = Path.Combine(szDirectory, SCRIPT_DIR);
+            string[] szScriptFiles = Directory.Exists(szScriptDir) ? Directory.GetFiles(szScriptDir, "*" + SCRIPT_SUFFIX) : new string[0];
             string szResumeLastScript = Path.Combine(szDirectory, Phase.ResumeLastScript.ToString());
             string szLastScriptName = "";
             int nLastLineNo = 0;
             
-            Directory.CreateDirectory(szOutputDirs);
+            Directory.CreateDirectory(szOutputDir);
             Array.Sort(szScriptFiles);
 
             if (File.Exists(szResumeLastScript))
@@ -482,7 +482,7 @@ namespace Calleno.IPlugins
                     if (szLastScriptName == Path.GetFileNameWithoutExtension(szScriptFiles[nScriptIndex]))
                     {
                         szLastScriptName = "";
-                        RunScript(nLastLineNo, szScriptFiles[nScriptIndex], szOutputDirs);
+                        RunScript(nLastLineNo, szScriptFiles[nScriptIndex], szOutputDir);
                     }
                     else
                     {
@@ -491,18 +491,18 @@ namespace Calleno.IPlugins
                 }
                 else 
                 {
-                    RunScript(-1, szScriptFiles[nScriptIndex], szOutputDirs);
+                    RunScript(-1, szScriptFiles[nScriptIndex], szOutputDir);
                 }
             }
 
             DateTime EndTime = DateTime.Now;
 
             // write VERresult.out
-            string szVERResult = Path.Combine(szOutputDirs, VER_RESULT);
+            string szVERResult = Path.Combine(szOutputDir, VER_RESULT);
             WriteVERResult(szVERResult, m_StartTime, EndTime, 0);
 
             // write FileCheckList.out
-            string szFileCheckListResult = Path.Combine(szOutputDirs, FILE_CHECK_LIST);
+            string szFileCheckListResult = Path.Combine(szOutputDir, FILE_CHECK_LIST);
             WriteFileCheckList(szFileCheckListResult);
             
             // write phase full file
@@ -684,9 +684,9 @@ namespace Calleno.IPlugins
         #region RunScript
         private int RunScript(int nLastLineNo, string szScriptName, string szOutput)
         {
-            string szScriptOutputDir1 = Path.Combine(szOutput, Path.GetFileNameWithoutExtension(szScriptName));
-            Directory.CreateDirectory(szScriptOutputDir1);
-            string szOutputLog = Path.Combine(szScriptOutputDir1, CNCLOG_FILE);
+            string szScriptOutputDir = Path.Combine(szOutput, Path.GetFileNameWithoutExtension(szScriptName));
+            Directory.CreateDirectory(szScriptOutputDir);
+            string szOutputLog = Path.Combine(szScriptOutputDir, CNCLOG_FILE);
             StreamReader sr = null;
             int nLineNo = 0;
             try
@@ -702,7 +702,7 @@ namespace Calleno.IPlugins
                     szLine = sr.ReadLine();
                     if (nLineNo > nLastLineNo)
                     {
-                        ExecuteLine(nLineNo, szLine, szScriptOutputDir1, szOutputLog);
+                        ExecuteLine(nLineNo, szLine, szScriptOutputDir, szOutputLog);
                     }
                 }
             }
@@ -1241,10 +1241,10 @@ namespace Calleno.IPlugins
                 {
                     using (StreamWriter sw = new StreamWriter(szFileName))
                     {
-                        int[] nTemp = Cnc.DebugVar.Dump(79, 1);
+                        int[] nCncVer = Cnc.DebugVar.Dump(79, 1);
                         TimeSpan tsTime = new TimeSpan(EndTime.Ticks - StartTime.Ticks);
                         sw.WriteLine("<Root>");
-                        sw.WriteLine("\t<CNCVER> " + nTemp[0] + " </CNCVER>");
+                        sw.WriteLine("\t<CNCVER> " + nCncVer[0] + " </CNCVER>");
                         sw.WriteLine("\t<StartTime> " + StartTime.ToString("yyyy-MM-dd HH:mm:ss") + " </StartTime>");
                         sw.WriteLine("\t<EndTime> " + EndTime.ToString("yyyy-MM-dd HH:mm:ss") + " </EndTime>");
                         sw.WriteLine(
@@ -1307,10 +1307,10 @@ namespace Calleno.IPlugins
                     }
                     else
                     {
-                        string[] szTemp = szOutputDir.Split(new char[] { '\\', '/' });
-                        string szScriptName = szTemp[szTemp.Length - 3];
-                        string szPhase = szTemp[szTemp.Length - 1];
-                        WriteCNCLog(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + '\t' + "Pause At " + szScriptName + '\t' + szPhase + '\t' + "Ln" + nLineNo);
+                        string[] szFolders = szOutputDir.Split(new char[] { '\\', '/' });
+                        string szCaseName = szFolders[szFolders.Length - 3];
+                        string szScriptName = szFolders[szFolders.Length - 1];
+                        WriteCNCLog(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + '\t' + "Pause At " + szCaseName + '\t' + szScriptName + '\t' + "Ln" + nLineNo);
                     }
                     //Log end
                     m_bRecPause = true;

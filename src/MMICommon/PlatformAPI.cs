@@ -95,7 +95,7 @@ namespace Calleno.MMICommon
 
         static PlatformAPIPowerLine m_PlatformAPIPowerLine;
         static int m_hDriver;
-        static int m_bDllLock;
+        static int m_nDllLock;
         static bool m_bPlatformAPIReady;
 
         const uint GENERIC_READ = 0x80000000;
@@ -144,7 +144,7 @@ namespace Calleno.MMICommon
 
         static bool PlatformAPIInit()
         {
-            int nDllLock = Interlocked.Increment(ref m_bDllLock);
+            int nDllLock = Interlocked.Increment(ref m_nDllLock);
 
             if (1 == nDllLock)
             {
@@ -155,7 +155,7 @@ namespace Calleno.MMICommon
                     int err = Marshal.GetLastWin32Error();
                     if (ERROR_SUCCESS != err)
                     {
-                        Interlocked.Decrement(ref m_bDllLock);
+                        Interlocked.Decrement(ref m_nDllLock);
                         return false;
                     }
                     m_bPlatformAPIReady = true;
@@ -167,7 +167,7 @@ namespace Calleno.MMICommon
 
         static void PlatformAPIUninit()
         {
-            int nDllLock = Interlocked.Decrement(ref m_bDllLock);
+            int nDllLock = Interlocked.Decrement(ref m_nDllLock);
         }
 
         #endregion

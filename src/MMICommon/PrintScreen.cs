@@ -109,9 +109,9 @@ namespace Calleno.MMICommon
         {
             try
             {
-                string Dir = Calleno.MMICommon.Tools.Disk.File.Path(szFilename);
+                string szDir = Calleno.MMICommon.Tools.Disk.File.Path(szFilename);
                 // get save path and create if path don't exist
-                Calleno.MMICommon.Tools.Disk.Dir.CheckAndCreate(Dir);
+                Calleno.MMICommon.Tools.Disk.Dir.CheckAndCreate(szDir);
 
                 // check whether file exist
                 if (File.Exists(szFilename))
@@ -148,10 +148,10 @@ namespace Calleno.MMICommon
 
                 using (Stream stream = new MemoryStream(data))
                 {
-                    using (Bitmap i_bmp = new Bitmap(stream))
+                    using (Bitmap bmp = new Bitmap(stream))
                     using (FileStream fileStream = new FileStream(szfileName, FileMode.Create))
                     {
-                        i_bmp.Save(fileStream, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        bmp.Save(fileStream, System.Drawing.Imaging.ImageFormat.Jpeg);
                     }
                     stream.Close();
                 }
@@ -234,10 +234,10 @@ namespace Calleno.MMICommon
 
             // Add the BITMAPINFOHEADER to the middle of the block of data to create in the Binary Data
             BFH = new byte[Marshal.SizeOf(biBMIH)];
-            IntPtr O = LocalAlloc(GPTR, Marshal.SizeOf(biBMIH));
-            Marshal.StructureToPtr(BMIH, O, false);
-            Marshal.Copy(O, BFH, 0, Marshal.SizeOf(biBMIH));
-            LocalFree(O);
+            IntPtr iBMIH = LocalAlloc(GPTR, Marshal.SizeOf(biBMIH));
+            Marshal.StructureToPtr(BMIH, iBMIH, false);
+            Marshal.Copy(iBMIH, BFH, 0, Marshal.SizeOf(biBMIH));
+            LocalFree(iBMIH);
             BFH.CopyTo(Data, nHeadLen);
 
             // Add the screen shot bit array Binary Data

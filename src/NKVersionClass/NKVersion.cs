@@ -30,11 +30,11 @@ namespace Calleno.MMICommon.NKVersionClass
             bool bTestVer = Convert.ToBoolean(m_nTestVer);
             bool bRelVer = Convert.ToBoolean(m_nRelVer);
 
-            char ch3 = (char)(m_nRelVer - 1 + 'A');
+            char chRelVer = (char)(m_nRelVer - 1 + 'A');
 
             string szMajorVer = m_nMajorVer.ToString();
             string szMinorVer = m_nMinorVer.ToString();
-            string szRelVer = (bRelVer == true) ? ch3.ToString() : "";
+            string szRelVer = (bRelVer == true) ? chRelVer.ToString() : "";
             string szTestVer = (bTestVer == true) ? "(Beta" + m_nTestVer.ToString() + ")" : "";
 
             m_szVersion = szMajorVer + "." + szMinorVer + szRelVer + " " + szTestVer;

@@ -16,7 +16,7 @@ namespace Calleno.MMICommon
         private const int KEYEVENTF_KEYDOWN = 0;
         #endregion
 
-        #region external method
+        #region convert
         /*****CONVERT****/
         internal static OPLogKeys ConvertFrom(object value)
         {

@@ -35,31 +35,31 @@ namespace Calleno.MMICommon
                 try
                 {
                     //設定xml header
-                    XmlElement Declaration = (XmlElement)xmldocument.SelectSingleNode("XMLRegistry");
-                    if (Declaration == null)
+                    XmlElement XmlRegistryElm = (XmlElement)xmldocument.SelectSingleNode("XMLRegistry");
+                    if (XmlRegistryElm == null)
                     {
-                        Declaration = xmldocument.CreateElement("XMLRegistry"); ;
-                        xmldocument.AppendChild(Declaration);
+                        XmlRegistryElm = xmldocument.CreateElement("XMLRegistry"); ;
+                        xmldocument.AppendChild(XmlRegistryElm);
                     }
-                    XmlElement XmlHeader = (XmlElement)Declaration.SelectSingleNode("ComputerInfo");
-                    if (XmlHeader == null)
+                    XmlElement ComputerInfoElm = (XmlElement)XmlRegistryElm.SelectSingleNode("ComputerInfo");
+                    if (ComputerInfoElm == null)
                     {
-                        XmlHeader = xmldocument.CreateElement("ComputerInfo"); ;
-                        Declaration.AppendChild(XmlHeader);
+                        ComputerInfoElm = xmldocument.CreateElement("ComputerInfo"); ;
+                        XmlRegistryElm.AppendChild(ComputerInfoElm);
                     }
 
-                    XmlElement elem0 = (XmlElement)XmlHeader.SelectSingleNode("NetWorkPlaceList");
-                    if (elem0 == null)
+                    XmlElement NetWorkPlaceListElm = (XmlElement)ComputerInfoElm.SelectSingleNode("NetWorkPlaceList");
+                    if (NetWorkPlaceListElm == null)
                     {
-                        elem0 = xmldocument.CreateElement("NetWorkPlaceList");
-                        XmlHeader.AppendChild(elem0);
+                        NetWorkPlaceListElm = xmldocument.CreateElement("NetWorkPlaceList");
+                        ComputerInfoElm.AppendChild(NetWorkPlaceListElm);
                     }
-                    elem0.RemoveAll();
+                    NetWorkPlaceListElm.RemoveAll();
                     for (int i = 0; i < m_PlaceList.Count; i++)
                     {
                         NetPlace netplace = GetNetWorkPlace(i);
                         XmlElement NetPlaceElm = xmldocument.CreateElement("NetWorkPlace"); ;
-                        elem0.AppendChild(NetPlaceElm);
+                        NetWorkPlaceListElm.AppendChild(NetPlaceElm);
                         xmlelem = xmldocument.CreateElement("RemoteName");
                         xmlelem.InnerText = netplace.szRemoteName;
                         NetPlaceElm.AppendChild(xmlelem);

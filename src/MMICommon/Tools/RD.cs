@@ -41,9 +41,9 @@ namespace Calleno.MMICommon.Tools
             {
                 rk = OpenNETCF.Win32.Registry.LocalMachine.CreateSubKey(@"Comm\FTPD");
             }
-            object r = rk.GetValue("RDMode");
+            object oRDMode = rk.GetValue("RDMode");
             rk.Close();
-            if ((r != null) && (Convert.ToInt32(r) == 1))
+            if ((oRDMode != null) && (Convert.ToInt32(oRDMode) == 1))
             {
                 m_isRdMode = true;
             }
@@ -52,9 +52,9 @@ namespace Calleno.MMICommon.Tools
         private void InitCmdKeys()
         {
             m_CmdList = new List<CmdKeys>();
-            CmdKeys.Handler a;
-            a = new CmdKeys.Handler(Explorer);
-            CmdKeys cmdKeys = new CmdKeys(a, new Keys[] {
+            CmdKeys.Handler handler;
+            handler = new CmdKeys.Handler(Explorer);
+            CmdKeys cmdKeys = new CmdKeys(handler, new Keys[] {
                Keys.Up,
                 Keys.Up,
                 Keys.Down,
@@ -70,8 +70,8 @@ namespace Calleno.MMICommon.Tools
             m_CmdList.Add(cmdKeys);
 
 
-            a = new CmdKeys.Handler(Platform.SoftReboot);
-            cmdKeys = new CmdKeys(a, new Keys[] {
+            handler = new CmdKeys.Handler(Platform.SoftReboot);
+            cmdKeys = new CmdKeys(handler, new Keys[] {
                Keys.Up,
                 Keys.Left,
                 Keys.Down,

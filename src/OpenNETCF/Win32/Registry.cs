@@ -89,13 +89,13 @@ namespace OpenNETCF.Win32
             string SubKeyName = Key.Name.Replace("\\HKEY_LOCAL_MACHINE\\", "");
 
             string[] ValueNames = Key.GetValueNames();
-            for (int counter1 = 0; counter1 < Key.ValueCount; counter1++)
+            for (int index = 0; index < Key.ValueCount; index++)
             {
                 XmlElement RegValue_Node = TargetXML.CreateElement("RegValue");
-                object value = Key.GetValue(ValueNames[counter1]);
-                string type = Key.GetType(ValueNames[counter1]);
+                object value = Key.GetValue(ValueNames[index]);
+                string type = Key.GetType(ValueNames[index]);
 
-                RegValue_Node.SetAttribute("name", ValueNames[counter1]);
+                RegValue_Node.SetAttribute("name", ValueNames[index]);
                 RegValue_Node.SetAttribute("key", "HKEY_LOCAL_MACHINE");
                 RegValue_Node.SetAttribute("subkey", SubKeyName);
                 RegValue_Node.SetAttribute("type", type);
@@ -105,10 +105,10 @@ namespace OpenNETCF.Win32
                 WindowsRegistry_Node.AppendChild(RegValue_Node);
             }
 
-            string[] SubKeyLisys = Key.GetSubKeyNames();
-            for (int counter1 = 0; counter1 < Key.SubKeyCount; counter1++)
+            string[] SubKeyNames = Key.GetSubKeyNames();
+            for (int index = 0; index < Key.SubKeyCount; index++)
             {
-                RegistryKey CurrentKey = Key.OpenSubKey(SubKeyLisys[counter1]);
+                RegistryKey CurrentKey = Key.OpenSubKey(SubKeyNames[index]);
 
                 DumpKey(CurrentKey, TargetXML, WindowsRegistry_Node);
             }
@@ -124,13 +124,13 @@ namespace OpenNETCF.Win32
             string SubKeyName = Key.Name.Replace("\\HKEY_CLASSES_ROOT\\", "");
 
             string[] ValueNames = Key.GetValueNames();
-            for (int counter1 = 0; counter1 < Key.ValueCount; counter1++)
+            for (int index = 0; index < Key.ValueCount; index++)
             {
                 XmlElement RegValue_Node = TargetXML.CreateElement("RegValue");
-                object value = Key.GetValue(ValueNames[counter1]);
-                string type = Key.GetType(ValueNames[counter1]);
+                object value = Key.GetValue(ValueNames[index]);
+                string type = Key.GetType(ValueNames[index]);
 
-                RegValue_Node.SetAttribute("name", ValueNames[counter1]);
+                RegValue_Node.SetAttribute("name", ValueNames[index]);
                 RegValue_Node.SetAttribute("key", "HKEY_CLASSES_ROOT");
                 RegValue_Node.SetAttribute("subkey", SubKeyName);
                 RegValue_Node.SetAttribute("type", type);
@@ -141,9 +141,9 @@ namespace OpenNETCF.Win32
             }
 
             string[] SubKeyNames = Key.GetSubKeyNames();
-            for (int counter1 = 0; counter1 < Key.SubKeyCount; counter1++)
+            for (int index = 0; index < Key.SubKeyCount; index++)
             {
-                RegistryKey CurrentKey = Key.OpenSubKey(SubKeyNames[counter1]);
+                RegistryKey CurrentKey = Key.OpenSubKey(SubKeyNames[index]);
 
                 DumpClassesRootKey(CurrentKey, TargetXML, WindowsRegistry_Node);
             }
@@ -159,13 +159,13 @@ namespace OpenNETCF.Win32
             string SubKeyName = Key.Name.Replace("\\HKEY_CURRENT_USER\\", "");
 
             string[] ValueNames = Key.GetValueNames();
-            for (int counter1 = 0; counter1 < Key.ValueCount; counter1++)
+            for (int index = 0; index < Key.ValueCount; index++)
             {
                 XmlElement RegValue_Node = TargetXML.CreateElement("RegValue");
-                object value = Key.GetValue(ValueNames[counter1]);
-                string type = Key.GetType(ValueNames[counter1]);
+                object value = Key.GetValue(ValueNames[index]);
+                string type = Key.GetType(ValueNames[index]);
 
-                RegValue_Node.SetAttribute("name", ValueNames[counter1]);
+                RegValue_Node.SetAttribute("name", ValueNames[index]);
                 RegValue_Node.SetAttribute("key", "HKEY_CURRENT_USER");
                 RegValue_Node.SetAttribute("subkey", SubKeyName);
                 RegValue_Node.SetAttribute("type", type);
@@ -175,10 +175,10 @@ namespace OpenNETCF.Win32
                 WindowsRegistry_Node.AppendChild(RegValue_Node);
             }
 
-            string[] SubKeyLisys = Key.GetSubKeyNames();
-            for (int counter1 = 0; counter1 < Key.SubKeyCount; counter1++)
+            string[] SubKeyNames = Key.GetSubKeyNames();
+            for (int index = 0; index < Key.SubKeyCount; index++)
             {
-                RegistryKey CurrentKey = Key.OpenSubKey(SubKeyLisys[counter1]);
+                RegistryKey CurrentKey = Key.OpenSubKey(SubKeyNames[index]);
 
                 DumpCurrentUserKey(CurrentKey, TargetXML, WindowsRegistry_Node);
             }

@@ -20,7 +20,7 @@ namespace Calleno.MMICommon.Api.FMD
 
 
         Int32 m_hDriver;
-        Int32 m_bDllLock;
+        Int32 m_nDllLock;
 
         bool m_bFmdReady;
         FMD_DISK m_DiskName;
@@ -44,30 +44,30 @@ namespace Calleno.MMICommon.Api.FMD
         internal bool Init()
         {
 
-            Int32 nLock = Interlocked.Increment(ref m_bDllLock);
+            Int32 nLock = Interlocked.Increment(ref m_nDllLock);
             if (nLock != 1)
             {
-                Interlocked.Decrement(ref m_bDllLock);
+                Interlocked.Decrement(ref m_nDllLock);
                 return this.m_bFmdReady;
             }
 
             if (!this.m_bFmdReady)
             {
-                string szTemp = "";
+                string szDriverName = "";
 
                 switch (this.m_DiskName)
                 {
                     case FMD_DISK.DiskC:
-                        szTemp = "DSK1:";
+                        szDriverName = "DSK1:";
                         break;
                     case FMD_DISK.DiskA:
-                        szTemp = "DSK2:";
+                        szDriverName = "DSK2:";
                         break;
                     default:
                         return false;
                 }
 
-                this.m_hDriver = WinApi.CreateFile(szTemp,
+                this.m_hDriver = WinApi.CreateFile(szDriverName,
                                           GENERIC_READ | GENERIC_WRITE,
                                           0,
                                           0,
@@ -79,7 +79,7 @@ namespace Calleno.MMICommon.Api.FMD
 
                 if (lasterr != ERROR_SUCCESS)
                 {
-                    Interlocked.Decrement(ref m_bDllLock);
+                    Interlocked.Decrement(ref m_nDllLock);
                     return false;
                 }
                 this.m_bFmdReady = true;
@@ -217,7 +217,7 @@ namespace Calleno.MMICommon.Api.FMD
 
         private void Uninit()
         {
-            Int32 nLock = Interlocked.Decrement(ref m_bDllLock);
+            Int32 nLock = Interlocked.Decrement(ref m_nDllLock);
             if (nLock == 0)
             {
                 WinApi.CloseHandle(this.m_hDriver);
