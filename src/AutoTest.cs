@@ -204,7 +204,7 @@ namespace Calleno.IPlugins
         #region public
         public void ParserKeyCode(System.Windows.Forms.KeyEventArgs e)
         {
-            Calleno.MMICommon.OPLogKeys enKeydown = (Calleno.MMICommon.OPLogKeys)(UInt16)e.KeyCode;
+            Calleno.MMICommon.OPLogKeys enKeydown = (Calleno.MMICommon.OPLogKeys)e.KeyCode;
 
             bool bIsTabletMode = false;
 

@@ -639,7 +639,7 @@ namespace Calleno.IPlugins
                             {
                                 szSrcFile = szLine.Replace(BACKUP_SUFFIX, "");
                                 string szResult = Calleno.MMICommon.Tools.Disk.Dir.CheckAndMove(szLine, szSrcFile, EDirectoryOP.REPLACE);
-                                bRestoreSuccess = szResult.Length == 0 ? false : true;
+                                bRestoreSuccess = szResult.Length != 0;
                             }
                             else
                             {
@@ -698,8 +698,7 @@ namespace Calleno.IPlugins
                     {
                     }
                     nLineNo++;
-                    string szLine = "";
-                    szLine = sr.ReadLine();
+                    string szLine = sr.ReadLine();
                     if (nLineNo > nLastLineNo)
                     {
                         ExecuteLine(nLineNo, szLine, szScriptOutputDir, szOutputLog);
@@ -924,8 +923,7 @@ namespace Calleno.IPlugins
                                     }
                                     else
                                     {
-                                        int[] nTemp = Cnc.DebugVar.Dump(nIndex, 1);
-                                        nValue = nTemp[0];
+                                        nValue = Cnc.DebugVar.Dump(nIndex, 1)[0];
                                     }
                                     break;
                                 default:
@@ -976,7 +974,7 @@ namespace Calleno.IPlugins
                             {
                                 case 1:
                                     nIndex = Convert.ToInt32(szArray[0]);
-                                    break; ;
+                                    break;
                                 case 2:
                                     nIndex = Convert.ToInt32(szArray[0]);
                                     int nBitNo = Convert.ToInt32(szArray[1]);
@@ -1479,8 +1477,7 @@ namespace Calleno.IPlugins
             string szMoveToPath = Path.Combine(szOutputDir, DateTime.Now.ToString("yyyyMMdd-HHmmss") + PRTSCR_FILE_EXT);
             string szPrintScreenPath = Path.Combine(DISK_C, DateTime.Now.ToString("yyyyMMdd-HHmmss") + PRTSCR_FILE_EXT);
             
-            string szResult = null;
-            szResult = printScreen.DoPrintScreen(szPrintScreenPath);
+            string szResult = printScreen.DoPrintScreen(szPrintScreenPath);
 
             if (szResult == null)
             {

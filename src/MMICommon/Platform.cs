@@ -353,7 +353,7 @@ namespace Calleno.MMICommon
         {
             System.Drawing.Rectangle iScreenBounds = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
             m_nScrWidth = iScreenBounds.Width;
-            m_nScrHeight = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
+            m_nScrHeight = iScreenBounds.Height;
 
             if (m_nScrWidth == 800 && m_nScrHeight == 600)
                 m_ScrResolution = ScrResolution.E800x600;

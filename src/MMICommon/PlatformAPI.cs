@@ -101,7 +101,7 @@ namespace Calleno.MMICommon
         const uint GENERIC_READ = 0x80000000;
         const uint GENERIC_WRITE = 0x40000000;
         const uint OPEN_EXISTING = 3;
-        const uint ERROR_SUCCESS = (0);
+        const uint ERROR_SUCCESS = 0;
 
         static PlatformAPI()
         {
@@ -114,8 +114,7 @@ namespace Calleno.MMICommon
 
         private static bool FAILED(int hr)
         {
-            int res = (hr);
-            switch (res)
+            switch (hr)
             {
                 case SOK:
                     return false;
@@ -167,7 +166,7 @@ namespace Calleno.MMICommon
 
         static void PlatformAPIUninit()
         {
-            int nDllLock = Interlocked.Decrement(ref m_nDllLock);
+            Interlocked.Decrement(ref m_nDllLock);
         }
 
         #endregion
@@ -811,7 +810,7 @@ namespace Calleno.MMICommon
             {
                 return PlatformApiEnum.PAPI_STATUS.ERROR;
             }
-            bLockStatus = ((*Params.lpbLockStatus) == 0) ? false : true;
+            bLockStatus = *Params.lpbLockStatus != 0;
             return Params.hr;
         }
 

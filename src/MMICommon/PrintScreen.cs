@@ -169,7 +169,7 @@ namespace Calleno.MMICommon
         private byte[] GetScreenBitmapArray()
         {
             IntPtr iDC, iMemDC, iBitmap, iOldBitmap;
-            IntPtr iBits, iGMem, iGPtr;
+            IntPtr iBits, iGMem;
             BITMAPINFOHEADER biBMIH;
             biBMIH = new BITMAPINFOHEADER();
             //

@@ -55,7 +55,7 @@ namespace Calleno.MMICommon.Tools
             m_ByteTransferRecord = totalBytesTransferred;
 
             //callback the MMI
-            return (int)m_callback.Invoke(
+            return m_callback.Invoke(
                 m_source,
                 m_destination,
                 totalFileSize,

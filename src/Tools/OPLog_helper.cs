@@ -146,7 +146,6 @@ namespace Calleno.MMICommon
 
         internal static bool ScriptToSendVKCode(string szScript)
         {
-            bool bResult = false;
             szScript = szScript.ToUpper();
 
             bool bSFT = false;
@@ -280,18 +279,18 @@ namespace Calleno.MMICommon
                     catch
                     {
                         osKeys = 0;
-                        return bResult;
+                        return false;
                     }
                     break;
             }
             byte bVK = 0;
             try
             {
-                bVK = (byte)(int)osKeys;
+                bVK = (byte)osKeys;
             }
             catch
             {
-                return bResult;
+                return false;
             }
             if (bVK >= 'A' && bVK <= 'Z')
             {

@@ -38,13 +38,13 @@ namespace Calleno.MMICommon
                     XmlElement XmlRegistryElm = (XmlElement)xmldocument.SelectSingleNode("XMLRegistry");
                     if (XmlRegistryElm == null)
                     {
-                        XmlRegistryElm = xmldocument.CreateElement("XMLRegistry"); ;
+                        XmlRegistryElm = xmldocument.CreateElement("XMLRegistry");
                         xmldocument.AppendChild(XmlRegistryElm);
                     }
                     XmlElement ComputerInfoElm = (XmlElement)XmlRegistryElm.SelectSingleNode("ComputerInfo");
                     if (ComputerInfoElm == null)
                     {
-                        ComputerInfoElm = xmldocument.CreateElement("ComputerInfo"); ;
+                        ComputerInfoElm = xmldocument.CreateElement("ComputerInfo");
                         XmlRegistryElm.AppendChild(ComputerInfoElm);
                     }
 
@@ -58,7 +58,7 @@ namespace Calleno.MMICommon
                     for (int i = 0; i < m_PlaceList.Count; i++)
                     {
                         NetPlace netplace = GetNetWorkPlace(i);
-                        XmlElement NetPlaceElm = xmldocument.CreateElement("NetWorkPlace"); ;
+                        XmlElement NetPlaceElm = xmldocument.CreateElement("NetWorkPlace");
                         NetWorkPlaceListElm.AppendChild(NetPlaceElm);
                         xmlelem = xmldocument.CreateElement("RemoteName");
                         xmlelem.InnerText = netplace.szRemoteName;
@@ -152,11 +152,11 @@ namespace Calleno.MMICommon
                                             }
                                             else if (Str.Equ(reader.Name, "username"))
                                             {
-                                                AddedNetWordPlace.szUserName = reader.ReadString(); ;
+                                                AddedNetWordPlace.szUserName = reader.ReadString();
                                             }
                                             else if (Str.Equ(reader.Name, "password"))
                                             {
-                                                AddedNetWordPlace.szPassword = reader.ReadString(); ;
+                                                AddedNetWordPlace.szPassword = reader.ReadString();
                                             }
                                         }
                                     }

@@ -9,7 +9,7 @@ namespace Calleno.MMICommon.Api.FMD
 {
     class FMD
     {
-        const Int32 SOK = (Int32)0;
+        const Int32 SOK = 0;
         const UInt32 E_FAIL = unchecked ((UInt32)0x80004005);
 
         const UInt32 GENERIC_READ = 0x80000000;
@@ -185,7 +185,7 @@ namespace Calleno.MMICommon.Api.FMD
             , Int32* pBuffer
             , Int32 nBufferSize)
         {
-            bool ret = WinApi.DeviceIoControl(this.m_hDriver
+            return WinApi.DeviceIoControl(this.m_hDriver
                                              , dwIoControlCode
                                              , new IntPtr(pBuffer)
                                              , nBufferSize
@@ -193,8 +193,6 @@ namespace Calleno.MMICommon.Api.FMD
                                              , nBufferSize
                                              , 0
                                              , 0);
-
-            return ret;
         }
 
         private unsafe bool FMD_IOCTL(Int32 dwIoControlCode
@@ -203,7 +201,7 @@ namespace Calleno.MMICommon.Api.FMD
             , Int32* pBufferOut
             , Int32 nBufferOutSize)
         {
-            bool ret = WinApi.DeviceIoControl(this.m_hDriver
+            return WinApi.DeviceIoControl(this.m_hDriver
                                              , dwIoControlCode
                                              , new IntPtr(pBufferIn)
                                              , nBufferInSize
@@ -211,8 +209,6 @@ namespace Calleno.MMICommon.Api.FMD
                                              , nBufferOutSize
                                              , 0
                                              , 0);
-
-            return ret;
         }
 
         private void Uninit()
