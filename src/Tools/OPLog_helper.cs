@@ -54,14 +54,14 @@ namespace Calleno.MMICommon
                 szScript += "Alt+";
             }
             ushort nOrgKeys = (ushort)((int)value & 0x00ff);
-            if (nOrgKeys >= 0x30 && nOrgKeys <= 0x39)
+            if (nOrgKeys >= (ushort)OPLogKeys.NUMBER0 && nOrgKeys <= (ushort)OPLogKeys.NUMBER9)
             {
-                szScript += (nOrgKeys - 0x30).ToString();
+                szScript += (nOrgKeys - (ushort)OPLogKeys.NUMBER0).ToString();
                 return szScript;
             }
-            else if (nOrgKeys >= 0x60 && nOrgKeys <= 0x69)
+            else if (nOrgKeys >= (ushort)OPLogKeys.NUMPAD0 && nOrgKeys <= (ushort)OPLogKeys.NUMPAD9)
             {
-                szScript += "N" + (nOrgKeys - 0x60).ToString();
+                szScript += "N" + (nOrgKeys - (ushort)OPLogKeys.NUMPAD0).ToString();
                 return szScript;
             }
             switch ((OPLogKeys)nOrgKeys)
@@ -297,21 +297,21 @@ namespace Calleno.MMICommon
                 bSFT = true;
             }
             //如果Shift Key被指定了，按下Shift Key
-            if (bSFT) { keybd_event(0x10, 0, KEYEVENTF_KEYDOWN, 0); }
+            if (bSFT) { keybd_event((byte)OPLogKeys.SHIFT, 0, KEYEVENTF_KEYDOWN, 0); }
             //如果Ctr Key被指定了，按下Ctr Key
-            if (bCTR) { keybd_event(0x11, 0, KEYEVENTF_KEYDOWN, 0); }
+            if (bCTR) { keybd_event((byte)OPLogKeys.CONTROL, 0, KEYEVENTF_KEYDOWN, 0); }
             //如果Alt Key被指定了，按下Alt Key
-            if (bALT) { keybd_event(0x12, 0, KEYEVENTF_KEYDOWN, 0); }
+            if (bALT) { keybd_event((byte)OPLogKeys.MENU, 0, KEYEVENTF_KEYDOWN, 0); }
             //按下要求Key
             keybd_event(bVK, 0, KEYEVENTF_KEYDOWN, 0);
 
             keybd_event(bVK, 0, KEYEVENTF_KEYUP, 0);
             //如果Shift Key被指定了，释放Shift Key
-            if (bSFT) { keybd_event(0x10, 0, KEYEVENTF_KEYUP, 0); }
+            if (bSFT) { keybd_event((byte)OPLogKeys.SHIFT, 0, KEYEVENTF_KEYUP, 0); }
             //如果Ctr Key被指定了，释放Ctr Key
-            if (bCTR) { keybd_event(0x11, 0, KEYEVENTF_KEYUP, 0); }
+            if (bCTR) { keybd_event((byte)OPLogKeys.CONTROL, 0, KEYEVENTF_KEYUP, 0); }
             //如果Alt Key被指定了，释放Alt Key
-            if (bALT) { keybd_event(0x12, 0, KEYEVENTF_KEYUP, 0); }
+            if (bALT) { keybd_event((byte)OPLogKeys.MENU, 0, KEYEVENTF_KEYUP, 0); }
             return true;
         }
         #endregion
